@@ -409,10 +409,8 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 						{
 							if (!string.IsNullOrEmpty(((RequestAmendmentDetailGenerated)amendDet).NewValue))
 							{
-								// NewValue is parsed with NumberStyles.Number, which allows
-								// thousands separators and signs, while OldValue below uses
-								// AllowDecimalPoint only, so an old value such as "1,000.00" or
-								// "-5" stays unformatted.
+								// NewValue and OldValue are both parsed with NumberStyles.Number,
+								// which allows thousands separators and signs.
 								if (decimal.TryParse(((RequestAmendmentDetailGenerated)amendDet).NewValue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out decimal outValue))
 								{
 									((NextWay.Services.Community.Contracts.Tendering.Generated.AmendmentNoticeDetailDataContractGenerated)amendDetDataContract).NewValue = outValue.ToString(formatNumber, Fenlalio.CommonLibrary.EntitiesBase.Helpers.EntitiesCultureHelper.Current);
@@ -422,7 +420,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 
 							if (!string.IsNullOrEmpty(((RequestAmendmentDetailGenerated)amendDet).OldValue))
 							{
-								if (decimal.TryParse(((RequestAmendmentDetailGenerated)amendDet).OldValue, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out decimal outValue))
+								if (decimal.TryParse(((RequestAmendmentDetailGenerated)amendDet).OldValue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture.NumberFormat, out decimal outValue))
 								{
 									((NextWay.Services.Community.Contracts.Tendering.Generated.AmendmentNoticeDetailDataContractGenerated)amendDetDataContract).OldValue = outValue.ToString(formatNumber, Fenlalio.CommonLibrary.EntitiesBase.Helpers.EntitiesCultureHelper.Current);
 								}
