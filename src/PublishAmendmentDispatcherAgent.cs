@@ -664,12 +664,12 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 			additionalInfo.Append(string.Format("<BuyerName>{0}</BuyerName>", System.Security.SecurityElement.Escape(((PartyGenerated)((ProcedureRequestGenerated)procRequest).OriginatorParty).Name)));
 			additionalInfo.Append(string.Format("<BusinessOperationName>{0}</BusinessOperationName>", System.Security.SecurityElement.Escape(((OperationGenerated)((BuyerDossierGenerated)buyerDossier).Operation).Name)));
 
-			// This date prefers the reply due date over the delivery end date and is written with
-			// the default DateTime text, while the "UTC" element further down prefers the opposite
-			// order and is formatted in the procedure time zone.
+			// This date prefers the delivery end date over the reply due date, as the "UTC" element
+			// further down does, and is written with the default DateTime text, while that element
+			// is formatted in the procedure time zone.
 			additionalInfo.Append(string.Format("<DeliveryExecutionDeadlineDate>{0}</DeliveryExecutionDeadlineDate>",
-				((ProcedureRequestGenerated)procRequest).DueDateForReceivingReplies != null ? ((ProcedureRequestGenerated)procRequest).DueDateForReceivingReplies
-					: ((ProcedureRequestGenerated)procRequest).DeliveryExecutionEndDate));
+				((ProcedureRequestGenerated)procRequest).DeliveryExecutionEndDate != null ? ((ProcedureRequestGenerated)procRequest).DeliveryExecutionEndDate
+					: ((ProcedureRequestGenerated)procRequest).DueDateForReceivingReplies));
 
 
 			// The amendment date uses the effective date, falls back to the document date and is
