@@ -30,9 +30,10 @@ namespace Fenlalio.CommonLibrary.Entities
 				Id = ++lastId;
 			}
 
-			if (!StoredOf(GetType()).Contains(this))
+			List<BaseEntity> stored = StoredOf(GetType());
+			if (!stored.Contains(this))
 			{
-				StoredOf(GetType()).Add(this);
+				stored.Add(this);
 			}
 		}
 
