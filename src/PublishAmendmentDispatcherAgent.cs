@@ -678,7 +678,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 
 			additionalInfo.Append(string.Format("<CategoryCacheKey>{0}</CategoryCacheKey>", categoryCacheKey));
 			additionalInfo.Append(string.Format("<CategoryCode>{0}</CategoryCode>", ((CategoryRefDataGenerated)category).Code));
-			additionalInfo.Append(string.Format("<CategoryDescription>{0}</CategoryDescription>", ((CategoryRefDataGenerated)category).Description.DefaultValue));
+			additionalInfo.Append(string.Format("<CategoryDescription>{0}</CategoryDescription>", System.Security.SecurityElement.Escape(((CategoryRefDataGenerated)category).Description.DefaultValue)));
 			additionalInfo.Append(string.Format("<Market>{0}</Market>", ((ProcedureRequestGenerated)procRequest).Market));
 
 
@@ -743,7 +743,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 
 				//If there are multiple recipients, the component create the send message functionality
 
-				BusinessTransaction context = new BusinessTransaction("SendMessage", new ApplicationInfo() { ClientApplicationDateTime = DateTime.UtcNow, ClientApplicationName = ApplicationNamesEnum.CommunityServices },
+				using BusinessTransaction context = new BusinessTransaction("SendMessage", new ApplicationInfo() { ClientApplicationDateTime = DateTime.UtcNow, ClientApplicationName = ApplicationNamesEnum.CommunityServices },
 				new SessionInfo() { ResponsibleUser = usercode, LoggedCompanyCode = companycode },
 				new ProcessInfo() { ProcessCode = ppi.UniqueIdentifier, ProcessCodeBuyerSide = ppi.UniqueIdentifier, DocumentType = "NextWay.Entities.Marketplace.Tendering.ProcedureRequest" }, false);
 
