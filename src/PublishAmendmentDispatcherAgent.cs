@@ -131,10 +131,10 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 				// must come after the assignment above.
 				FenlalioReceipt receiptWithoutTuples = NextWay.BLTemplate.Entities.Tendering.BusinessTransactions.ApplyRequestAmendmentBusinessTransaction.CloneReceipt(((RequestAmendmentGenerated)amendment).PublishReceipt);
 
-				string requestAmendmentCreatedOrModifiedXML = null;
+				string requestAmendmentFileId = null;
 				// The serialized amendment goes to the public archive under the amendment's unique
 				// identifier, and the returned file id is sent to the community service below.
-				requestAmendmentCreatedOrModifiedXML = SerializeRequestAmendmentAndUploadToArchive(amendment);
+				requestAmendmentFileId = SerializeRequestAmendmentAndUploadToArchive(amendment);
 
 
                 ContractNoticeDataContract contractNoticeAfterChanges = null;
@@ -142,9 +142,9 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
                 // The contract notice as it stands after the changes is read back from the public
                 // archive by file id and deserialized with XmlSerializer; a null result from the
                 // "as" cast fails later when Schedule is read.
-                var contractNotieObject = archiveManager.RetrievePublicFileData(contractNoticeFileId);
+                var contractNoticeFileData = archiveManager.RetrievePublicFileData(contractNoticeFileId);
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(NextWay.Services.Community.Contracts.Tendering.ContractNoticeDataContract));
-                using (var stream = new MemoryStream(contractNotieObject))
+                using (var stream = new MemoryStream(contractNoticeFileData))
                 using (var reader = new StreamReader(stream))
                 {
                     contractNoticeAfterChanges = serializer.Deserialize(reader) as ContractNoticeDataContract;
@@ -501,16 +501,16 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
                             // The public copy is a clone with no message box link and no
                             // recipients, marked public and no-reply, so it exposes no recipient
                             // list.
-                            Message messageBox = ((MessageGenerated)message).Clone(true);
-                            ((MessageGenerated)messageBox).MessageBoxMessages = null;
-                            ((MessageGenerated)messageBox).Recipients = null;
-                            ((MessageGenerated)messageBox).isPublic = true;
-                            ((MessageGenerated)messageBox).DisableReply = true;
+                            Message publicMessage = ((MessageGenerated)message).Clone(true);
+                            ((MessageGenerated)publicMessage).MessageBoxMessages = null;
+                            ((MessageGenerated)publicMessage).Recipients = null;
+                            ((MessageGenerated)publicMessage).isPublic = true;
+                            ((MessageGenerated)publicMessage).DisableReply = true;
                             using (MemoryStream ms = new MemoryStream())
                             {
                                 using (XmlWriter writer = XmlWriter.Create(ms))
                                 {
-                                    messageBox.SerializeToXml(writer);
+                                    publicMessage.SerializeToXml(writer);
                                 }
                                 xmlMessageBoxFile = ms.ToArray();
                             }
@@ -535,7 +535,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
                         ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).ProcedureRequestUniqueIdentifier = ((NextWay.Services.Community.Contracts.Tendering.Generated.ContractNoticeDataContractGenerated)contractNoticeAfterChanges).RequestUniqueIdentifier;
                         ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).RequestAmendmentUniqueIdentifier = amendmentUniqueIdentifier;
                         ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).Receipt = VortalreceiverServiceAdapter.Transform(receiptWithoutTuples);
-                        ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).RequestAmendment = requestAmendmentCreatedOrModifiedXML;
+                        ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).RequestAmendment = requestAmendmentFileId;
                         ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).UpdatedContractNotice = contractNoticeAfterChanges;
                         ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).UpdatedContractNoticeSchedule = newOrModifiedDates;
                         ((PublishAmendmentRequestMessageGenerated)publishAmendmentRequestMessage).NewQuestionnaire = newQuestionnaire;
@@ -721,9 +721,9 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 			{
 				// Removed invited parties are excluded; with none left the message is still sent
 				// with an empty recipient list.
-				PagedList<NextWay.Entities.Marketplace.Tendering.GetNonRemovedInvitedPartiesByRequestUIDQueryResultSet> de = ((InvitedPartiesRepositoryGenerated)InvitedPartiesGenerated.Repository).GetNonRemovedInvitedPartiesByRequestUID(((UniqueIdentifiedBaseEntity)procRequest).UniqueIdentifier);
+				PagedList<NextWay.Entities.Marketplace.Tendering.GetNonRemovedInvitedPartiesByRequestUIDQueryResultSet> invitedParties = ((InvitedPartiesRepositoryGenerated)InvitedPartiesGenerated.Repository).GetNonRemovedInvitedPartiesByRequestUID(((UniqueIdentifiedBaseEntity)procRequest).UniqueIdentifier);
 
-                foreach (NextWay.Entities.Marketplace.Tendering.GetNonRemovedInvitedPartiesByRequestUIDQueryResultSet invitedEmployment in de)
+                foreach (NextWay.Entities.Marketplace.Tendering.GetNonRemovedInvitedPartiesByRequestUIDQueryResultSet invitedEmployment in invitedParties)
                 {
                     // Each invited party's announcements box address is built from its upper-cased
                     // marketplace code, its PPI, the request and its dossier.
@@ -822,9 +822,9 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
                 using (BusinessTransaction bsContext = new BusinessTransaction("PublishAmendmentDispatcherAgent", context) { ShouldCreateLog = false })
                 using (TenderingServiceClient client = new TenderingServiceClient())
                 {
-                    GetAwardContractDetailByProcurementContractUniqueIdentifierRequestMessage world = new GetAwardContractDetailByProcurementContractUniqueIdentifierRequestMessage(bsContext);
-                    ((GetAwardContractDetailByProcurementContractUniqueIdentifierRequestMessageGenerated)world).ProcurementContractUniqueIdentifier = ((UniqueIdentifiedBaseEntity)contract).UniqueIdentifier;
-                    GetAwardContractDetailByProcurementContractUniqueIdentifierResponseMessage response = client.GetAwardContractDetailByProcurementContractUniqueIdentifier(world);
+                    GetAwardContractDetailByProcurementContractUniqueIdentifierRequestMessage getAwardContractDetailRequestMessage = new GetAwardContractDetailByProcurementContractUniqueIdentifierRequestMessage(bsContext);
+                    ((GetAwardContractDetailByProcurementContractUniqueIdentifierRequestMessageGenerated)getAwardContractDetailRequestMessage).ProcurementContractUniqueIdentifier = ((UniqueIdentifiedBaseEntity)contract).UniqueIdentifier;
+                    GetAwardContractDetailByProcurementContractUniqueIdentifierResponseMessage response = client.GetAwardContractDetailByProcurementContractUniqueIdentifier(getAwardContractDetailRequestMessage);
 
                     // All existing detail ids for the contract are collected and deleted in the
                     // same request that creates the new one, so reruns replace rather than
@@ -962,13 +962,13 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
                             // only when at least one document was created.
                             if (attachmentDocumentIds.Any())
                             {
-                                SaveAwardContentDetailDocumentsRequestMessage saveQuestionDetailDocumentsRequestMessage = new SaveAwardContentDetailDocumentsRequestMessage(context);
-                                ((SaveAwardContentDetailDocumentsRequestMessageGenerated)saveQuestionDetailDocumentsRequestMessage).AwardContractDetailId = awardContractDetailId;
-                                ((SaveAwardContentDetailDocumentsRequestMessageGenerated)saveQuestionDetailDocumentsRequestMessage).DocumentsList = new CustomListDataContract<long>();
-                                ((SaveAwardContentDetailDocumentsRequestMessageGenerated)saveQuestionDetailDocumentsRequestMessage).DocumentsList.AddRange(attachmentDocumentIds);
+                                SaveAwardContentDetailDocumentsRequestMessage saveAwardContentDetailDocumentsRequestMessage = new SaveAwardContentDetailDocumentsRequestMessage(context);
+                                ((SaveAwardContentDetailDocumentsRequestMessageGenerated)saveAwardContentDetailDocumentsRequestMessage).AwardContractDetailId = awardContractDetailId;
+                                ((SaveAwardContentDetailDocumentsRequestMessageGenerated)saveAwardContentDetailDocumentsRequestMessage).DocumentsList = new CustomListDataContract<long>();
+                                ((SaveAwardContentDetailDocumentsRequestMessageGenerated)saveAwardContentDetailDocumentsRequestMessage).DocumentsList.AddRange(attachmentDocumentIds);
                                 using (TenderingServiceClient client = new TenderingServiceClient())
                                 {
-                                    client.SaveAwardContentDetailDocuments(saveQuestionDetailDocumentsRequestMessage);
+                                    client.SaveAwardContentDetailDocuments(saveAwardContentDetailDocumentsRequestMessage);
                                 }
                             }
 
