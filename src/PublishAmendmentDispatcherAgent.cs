@@ -80,21 +80,17 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 			string languageCode = body["PublishAmendment"]["languageCode"].InnerXml;
 			string messageArchiveID = null;
 
-			long? dataID = null;
 			// dataId must be present and numeric here; Convert.ToInt64 throws on bad text, so the
 			// null check on dataID further down is only reached with a value.
-			dataID = Convert.ToInt64(body["PublishAmendment"]["dataId"].InnerXml);
+			long? dataID = Convert.ToInt64(body["PublishAmendment"]["dataId"].InnerXml);
 
-            bool sendPublicMessage = false;
             // Convert.ToBoolean accepts "true"/"false" in any case; any other text, such as "1",
             // throws before the try block.
-            sendPublicMessage = System.Convert.ToBoolean(body["PublishAmendment"]["createPublicMessageInContractNotice"].InnerXml);
-			string contractNoticeIdentifier = null;
-            contractNoticeIdentifier = body["PublishAmendment"]["contractNoticeUniqueIdentifier"].InnerXml;
+            bool sendPublicMessage = System.Convert.ToBoolean(body["PublishAmendment"]["createPublicMessageInContractNotice"].InnerXml);
+			string contractNoticeIdentifier = body["PublishAmendment"]["contractNoticeUniqueIdentifier"].InnerXml;
 
 
-            bool sendNotificationOnlyToInvitedParties = false;
-            sendNotificationOnlyToInvitedParties = System.Convert.ToBoolean(body["PublishAmendment"]["sendNotificationOnlyToInvitedParties"].InnerXml);
+            bool sendNotificationOnlyToInvitedParties = System.Convert.ToBoolean(body["PublishAmendment"]["sendNotificationOnlyToInvitedParties"].InnerXml);
 
 
             string stateLabelTranslatorKey = body["PublishAmendment"]["stateLabelTranslatorKey"].InnerXml;
@@ -123,7 +119,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 				// date equal to the outbox timestamp.
 				FenlalioReceipt receipt = this.CreateReceiptFromProcedure(procRequest);
 				((RequestAmendmentGenerated)amendment).PublishReceipt = receipt;
-				((RequestAmendmentGenerated)amendment).EffectiveDate = ((OutboxItemGenerated)item).Timestamp; ;
+				((RequestAmendmentGenerated)amendment).EffectiveDate = ((OutboxItemGenerated)item).Timestamp;
 				((BaseEntity)amendment).Persist();
 
 
@@ -131,10 +127,9 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 				// must come after the assignment above.
 				FenlalioReceipt receiptWithoutTuples = NextWay.BLTemplate.Entities.Tendering.BusinessTransactions.ApplyRequestAmendmentBusinessTransaction.CloneReceipt(((RequestAmendmentGenerated)amendment).PublishReceipt);
 
-				string requestAmendmentFileId = null;
 				// The serialized amendment goes to the public archive under the amendment's unique
 				// identifier, and the returned file id is sent to the community service below.
-				requestAmendmentFileId = SerializeRequestAmendmentAndUploadToArchive(amendment);
+				string requestAmendmentFileId = SerializeRequestAmendmentAndUploadToArchive(amendment);
 
 
                 ContractNoticeDataContract contractNoticeAfterChanges = null;
@@ -434,7 +429,6 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 
 
 
-				string p_operationName =  "PublishAmendment";
 				ApplicationInfo application = new ApplicationInfo() { ClientApplicationDateTime = DateTime.UtcNow, ClientApplicationName = ApplicationNamesEnum.CommunityServices };
 				SessionInfo session = new SessionInfo() { ResponsibleUser = userCode, LoggedCompanyCode = companyCode,
 					CultureCode = cultureCode, LanguageCode =  languageCode};
@@ -446,7 +440,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 				// This transaction context carries session and process info for the publish
 				// request and for the award-detail calls; it is disposed at the end of the using
 				// block.
-				BusinessTransaction context = new BusinessTransaction(p_operationName, application, session, process, false);
+				BusinessTransaction context = new BusinessTransaction("PublishAmendment", application, session, process, false);
 
 
 				// The using statement covers only the if block that follows it, and the whole
@@ -738,7 +732,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 						CompanyCode = companyCode
 					};
 
-					((PagedList<MessageRecipient>)recipients).Add(messageRecipient);
+					recipients.Add(messageRecipient);
                 }
 
 				//If there are multiple recipients, the component create the send message functionality
@@ -752,7 +746,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 				using (SendMessageBusinessTransaction transaction = new SendMessageBusinessTransaction(context))
 				{
 					transaction.Input = new SendMessageBusinessTransactionInput();
-					transaction.Input.Message = (Fenlalio.CommonLibrary.Entities.Messages.Message)newMessage;
+					transaction.Input.Message = newMessage;
 					transaction.Input.SentByCompanyCode = companycode;
 					transaction.Input.SentByUserCode = usercode;
 					transaction.Input.MarketplaceForwarding = true;
