@@ -364,7 +364,7 @@ namespace Fenlalio.Communication.Library.PublishAmendmentDispatcherAgent{
 								// type parses.
 								var data = ((RequestAmendmentDetailGenerated)amendDet).ExtraInfo.Split(new char[] { '|' } );
 
-								if (Enum.TryParse(data[0], out DateTypeEnum p_dateType))
+								if (Enum.TryParse(data[0], out DateTypeEnum _))
 								{
 									// The translator key starts
 									// "ProcedureProfile_{catalog}_{profile doc}_" and ends with
